@@ -477,7 +477,7 @@ public class GameManager : MonoBehaviour
         carsInLevel = 0;
 
         carCount = maxCards;
-        
+        carCountText.text = carCount.ToString();
 
         // remove cars in queue
         for (int i = 0; i < GetCurrentPlatform().carQueue.Count; i++)
@@ -502,7 +502,6 @@ public class GameManager : MonoBehaviour
         if (lvl == 0)
         {
             timeInGame = 0;
-            carCountText.text = carCount.ToString();
         }
 
         // reset track states
@@ -789,8 +788,30 @@ public class GameManager : MonoBehaviour
         });
     }
 
+    /// <summary>
+    /// The sign rises from signFirstPos, stays a moment and hides; a new sign replaces one still
+    /// showing.
+    /// </summary>
     private void ShowSign(string text)
     {
+        if (showSignSequence != null)
+        {
+            showSignSequence.Kill();
+        }
+
+        parkText.text = text;
+        parkPanel.gameObject.SetActive(true);
+        parkText.gameObject.SetActive(true);
+        parkPanel.transform.localPosition = signFirstPos;
+
+        showSignSequence = DOTween.Sequence();
+        showSignSequence.Append(parkPanel.transform.DOLocalMoveY(signFirstPos.y + 60f, 0.4f).SetEase(Ease.OutBack));
+        showSignSequence.AppendInterval(1f);
+        showSignSequence.OnComplete(() =>
+        {
+            parkPanel.gameObject.SetActive(false);
+            parkText.gameObject.SetActive(false);
+        });
     }
 
     public void FinishParking()

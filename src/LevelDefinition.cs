@@ -9,4 +9,9 @@ public class LevelDefinition : MonoBehaviour
     /// Public so Unity serializes it; unassigned arrays deserialize empty, not null.
     /// </summary>
     public GameLevel[] platforms;
+
+    /// <summary>
+    /// The parked cars that clear the level.
+    /// </summary>
+    public int numberOfParkings;
 }
