@@ -54,6 +54,15 @@ public abstract class SceneTest
         Run(2);
     }
 
+    /// <summary>Starts with one car and crashes it; what follows gets the full 40 cars again.</summary>
+    protected static void CrashTheOnlyCar()
+    {
+        Game.maxCards = 1;
+        Start();
+        CrashOneCar();
+        Game.maxCards = 40;
+    }
+
     /// <summary>A live object of that name: any shown one, or one of the scene's hidden ones.</summary>
     protected static T Find<T>(string name) where T : Component =>
         Object.FindObjectsOfType<T>().Concat(Game.transform.parent.GetComponentsInChildren<T>(true)).FirstOrDefault(c => c.name == name);
@@ -196,9 +205,7 @@ public class GameTests : SceneTest
     [Fact]
     public void CrashingIntoATrainCostsACarAndTheLastLosesTheGame()
     {
-        Game.maxCards = 1;
-        Start();
-        CrashOneCar();
+        CrashTheOnlyCar();
         var ragdoll = Find<Transform>("Car Ragdoll(Clone)");
         Assert.All(ragdoll.GetComponentsInChildren<Renderer>(), bit => Assert.Equal(Cars.avaialableCars[0].destroyColor, bit.material.color));
         Assert.All(Level.tracks, track => Assert.False(track.isHeadedTo || track.isTaken));
@@ -213,11 +220,8 @@ public class GameTests : SceneTest
     [Fact]
     public void RestartPlaysTheSameLevelAgain()
     {
-        Game.maxCards = 1;
-        Start();
-        CrashOneCar();
+        CrashTheOnlyCar();
         Run(1);
-        Game.maxCards = 40;
         Do("restart");
         Run(0.5f);
         Assert.False(Game.losePanel.activeSelf);
@@ -232,11 +236,8 @@ public class GameTests : SceneTest
     [Fact]
     public void ContinueNeedsAnAdAndWaitsForItToEnd()
     {
-        Game.maxCards = 1;
-        Start();
-        CrashOneCar();
+        CrashTheOnlyCar();
         Run(1);
-        Game.maxCards = 40;
         Do("continue");
         Assert.Contains("Ad unavailable", Popups());
         Run(1.1f);
