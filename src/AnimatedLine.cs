@@ -23,7 +23,7 @@ public class AnimatedLine : MonoBehaviour
 
         // Rows are counted from the top because V runs upward. With 16 rows, vIndex 0 gives 1 -
         // 0.0625 = 0.9375.
-        Vector2 offset = new Vector2(-(uIndex) * size.x, 1.0f - size.y - vIndex * size.y);
+        Vector2 offset = new Vector2(uIndex * size.x, 1.0f - size.y - vIndex * size.y);
 
         GetComponent<Renderer>().material.SetTextureOffset("_MainTex", offset);
         GetComponent<Renderer>().material.SetTextureScale("_MainTex", size);

@@ -37,6 +37,7 @@ public class BoltManager : MonoBehaviour
     [SerializeField] private Image boltFlashOverlay;
 
     private IEnumerator boltRoutine;
+    private int carBeforeBolt;
 
     public static BoltManager Instance
     {
@@ -96,8 +97,8 @@ public class BoltManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Swaps to car 8 for about 6.7 s, then restores the car held when the routine began. The bolts
-    /// are reset at the start so the meter empties while the timer runs.
+    /// Swaps to car 8 for about 6.7 s, then restores the car held before the bolt run began. The
+    /// bolts are reset at the start so the meter empties while the timer runs.
     /// </summary>
     private IEnumerator BoltingRouine()
     {
@@ -108,7 +109,6 @@ public class BoltManager : MonoBehaviour
         GameManager.Instance.FlashFadeIn(Color.yellow, 2f, 1f);
         boltFlashOverlay.gameObject.SetActive(true);
 
-        var oldCar = CurrentCarManager.Instance.carIndex;
         // Setting carIndex rebuilds the car queue and saves "Car". If the list has fewer than 9
         // cars, the index is clamped to the last one.
         CurrentCarManager.Instance.carIndex = 8;
@@ -134,7 +134,8 @@ public class BoltManager : MonoBehaviour
         boltFlashOverlay.gameObject.SetActive(false);
         GameManager.Instance.FlashFadeIn(Color.yellow, 2f, 1f);
 
-        CurrentCarManager.Instance.carIndex = oldCar;
+        CurrentCarManager.Instance.carIndex = carBeforeBolt;
+        boltRoutine = null;
     }
 
     private void Awake()
@@ -151,11 +152,14 @@ public class BoltManager : MonoBehaviour
 
     private void AcivateBolt()
     {
-        // A running routine is stopped first. The new run saves whatever car is current then,
-        // which may already be car 8.
+        // A running routine is stopped first, and the car saved before it is the one restored.
         if(boltRoutine!=null)
         {
             StopCoroutine(boltRoutine);
+        }
+        else
+        {
+            carBeforeBolt = CurrentCarManager.Instance.carIndex;
         }
         boltRoutine = BoltingRouine();
         StartCoroutine(boltRoutine);

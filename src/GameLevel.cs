@@ -43,6 +43,7 @@ public class GameLevel : MonoBehaviour
     private IEnumerator platformAnimRoutine;
 
     private Renderer[] renderers;
+    private List<Color> originalColors;
     public Vector3 platformStart;
 
     public bool movablePlatform;
@@ -88,15 +89,18 @@ public class GameLevel : MonoBehaviour
 
     private IEnumerator AnimPlatformCoroutine()
     {
-        // Colors are stored in the same renderer and material order as the loop below, so
-        // materialIndex pairs each material with its own original.
-        List<Color> originalColors = new List<Color>();
-
-        foreach (Renderer renderer in renderers)
+        // Colors are stored on the first flash, before any tint, in the same renderer and material
+        // order as the loop below, so materialIndex pairs each material with its own original.
+        if (originalColors == null)
         {
-            foreach (Material material in renderer.materials)
+            originalColors = new List<Color>();
+
+            foreach (Renderer renderer in renderers)
             {
-                originalColors.Add(material.color);
+                foreach (Material material in renderer.materials)
+                {
+                    originalColors.Add(material.color);
+                }
             }
         }
 

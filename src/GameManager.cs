@@ -435,8 +435,8 @@ public class GameManager : MonoBehaviour
         if (!gameContinue)
         {
             // At startup the saved level is already summoned by Start, so loading is skipped when
-            // lvl equals startLevel, and also for level 0.
-            if (lvl > 0 && lvl != startLevel)
+            // lvl is the level LevelSettings summoned last.
+            if (lvl != LevelSettings.Instance.currentLevel)
             {
                 LevelSettings.Instance.LoadNextLevel();
             }
@@ -543,6 +543,7 @@ public class GameManager : MonoBehaviour
         {
             Destroy(ragdoll.gameObject, 0.1f);
         }
+        ragdolls.Clear();
 
         foreach (Transform t in ragdollParent)
         {

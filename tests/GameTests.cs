@@ -231,6 +231,10 @@ public class GameTests : SceneTest
         Assert.Equal(2, Level.carQueue.Count);
         // The trains are back at the start of their loops.
         Assert.Equal(-20 + 6 * 0.5f, Level.trains[0].transform.position.x, 0);
+        // The next level change passes the first crash's ragdoll, destroyed by the restart.
+        Do("key", "U");
+        Run(2.1f);
+        Assert.Equal("Level 2", ExampleScene.levelText.text);
     }
 
     [Fact]
@@ -400,6 +404,13 @@ public class GameTests : SceneTest
         Run(3.75f);
         Assert.Equal(0, Cars.carIndex);
         Assert.False(Find<Transform>("Bolt Timer").gameObject.activeSelf);
+
+        // Three more bolts during a run start it again, and the player's car still comes back.
+        bolts.numOfBolts = 3;
+        Run(1);
+        bolts.numOfBolts = 3;
+        Run(8);
+        Assert.Equal(0, Cars.carIndex);
     }
 
     [Fact]

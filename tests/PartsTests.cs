@@ -42,10 +42,10 @@ public class PartsTests : SceneTest
         Material material = line.GetComponent<Renderer>().material;
         // 1.05 s at 30 frames a second is frame 31: column 3, row 7.
         Assert.Equal<Vector3>(new Vector3(0.25f, 0.0625f), material.GetTextureScale("_MainTex"));
-        Assert.Equal<Vector3>(new Vector3(-0.75f, 0.5f), material.GetTextureOffset("_MainTex"));
+        Assert.Equal<Vector3>(new Vector3(0.75f, 0.5f), material.GetTextureOffset("_MainTex"));
         // 2.2 s is frame 66, which wraps to frame 2 of the 64.
         Frames(23, 0.05f);
-        Assert.Equal<Vector3>(new Vector3(-0.5f, 0.9375f), material.GetTextureOffset("_MainTex"));
+        Assert.Equal<Vector3>(new Vector3(0.5f, 0.9375f), material.GetTextureOffset("_MainTex"));
     }
 
     [Fact]
