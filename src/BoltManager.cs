@@ -100,7 +100,7 @@ public class BoltManager : MonoBehaviour
     /// Swaps to car 8 for about 6.7 s, then restores the car held before the bolt run began. The
     /// bolts are reset at the start so the meter empties while the timer runs.
     /// </summary>
-    private IEnumerator BoltingRouine()
+    private IEnumerator BoltingRoutine()
     {
         GetComponent<AudioSource>().clip = boltFinishSound;
         GetComponent<AudioSource>().Play();
@@ -150,7 +150,7 @@ public class BoltManager : MonoBehaviour
         boltFlashOverlay.gameObject.SetActive(false);
     }
 
-    private void AcivateBolt()
+    private void ActivateBolt()
     {
         // A running routine is stopped first, and the car saved before it is the one restored.
         if(boltRoutine!=null)
@@ -161,7 +161,7 @@ public class BoltManager : MonoBehaviour
         {
             carBeforeBolt = CurrentCarManager.Instance.carIndex;
         }
-        boltRoutine = BoltingRouine();
+        boltRoutine = BoltingRoutine();
         StartCoroutine(boltRoutine);
     }
 
@@ -218,7 +218,7 @@ public class BoltManager : MonoBehaviour
             }
             if (boltNum >= 3)
             {
-                AcivateBolt();
+                ActivateBolt();
             }
         };
 

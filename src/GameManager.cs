@@ -1083,23 +1083,23 @@ public class GameManager : MonoBehaviour
             Image car = itemBg.gameObject.transform.Find("Car Sprite").GetComponent<Image>();
 
             //get state to set button
-            bool isAvilable = false;
+            bool isAvailable = false;
             // Buttons beyond avaialableCars count as unavailable. The name lookup below still
             // indexes that list, so both lists must have equal length.
             if(i < CurrentCarManager.Instance.avaialableCars.Count)
             {
-                isAvilable = CurrentCarManager.Instance.avaialableCars[i].wasBought;
+                isAvailable = CurrentCarManager.Instance.avaialableCars[i].wasBought;
                 if(CurrentCarManager.Instance.avaialableCars[i].cost == 0)
                 {
-                    isAvilable = true;
+                    isAvailable = true;
                 }
             }
 
             //update state
-            itemText.text = (isAvilable ? CurrentCarManager.Instance.avaialableCars[i].name : CurrentCarManager.Instance.avaialableCars[i].name);
+            itemText.text = (isAvailable ? CurrentCarManager.Instance.avaialableCars[i].name : CurrentCarManager.Instance.avaialableCars[i].name);
             // The selected car shows the active colour even when it is not bought; owned cars,
             // including any with cost 0, show inactive, and the rest show unavailable.
-            itemBg.color = i == CurrentCarManager.Instance.carIndex ? activeCarBgColor : (isAvilable ? inactiveCarBgColor : unavailableCarBgcolor);
+            itemBg.color = i == CurrentCarManager.Instance.carIndex ? activeCarBgColor : (isAvailable ? inactiveCarBgColor : unavailableCarBgcolor);
             car.color = Color.white;
         }
     }
