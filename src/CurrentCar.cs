@@ -143,8 +143,7 @@ public class CurrentCarManager : MonoBehaviour
         // positions are still valid. The queue list is replaced afterwards.
         foreach (GameObject carObject in GameManager.Instance.GetCurrentPlatform().carQueue)
         {
-            GameObject oldObject = carObject;
-            var newCar = Instantiate(GetCurrentCarPrefab(), oldObject.transform.position, oldObject.transform.rotation, GameManager.Instance.carQueueParent);
+            var newCar = Instantiate(GetCurrentCarPrefab(), carObject.transform.position, carObject.transform.rotation, GameManager.Instance.carQueueParent);
             newQueue.Add(newCar);
         }
 

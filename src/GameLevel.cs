@@ -127,7 +127,7 @@ public class GameLevel : MonoBehaviour
         }
 
         // The ragdoll is spawned only after the flash finishes.
-        var ragDoll = Instantiate(GameManager.Instance.platformRagDoll, platform.transform.position, platform.transform.rotation, GameManager.Instance.ragdollParent);
+        Instantiate(GameManager.Instance.platformRagDoll, platform.transform.position, platform.transform.rotation, GameManager.Instance.ragdollParent);
 
         GameManager.Instance.FlashFadeIn(Color.yellow, 2f, 1f);
         yield return new WaitForSeconds(2.5f);

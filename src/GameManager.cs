@@ -863,7 +863,7 @@ public class GameManager : MonoBehaviour
         }
 
         // report level progress
-        float progress = (float)(parkingsSecured + 1) / (float)LevelSettings.Instance.levels[LevelSettings.Instance.currentLevel % LevelSettings.Instance.levels.Count].numberOfParkings;
+        float progress = (float)(parkingsSecured + 1) / LevelSettings.Instance.levels[LevelSettings.Instance.currentLevel % LevelSettings.Instance.levels.Count].numberOfParkings;
         LevelInfoManager.Instance.ReportProgress(progress, activeLevel);
 
         parkingsSecured++;
@@ -1066,7 +1066,6 @@ public class GameManager : MonoBehaviour
         textMessage.GetComponentInChildren<Text>().text = text;
         textMessage.GetComponent<CanvasGroup>().DOFade(0f, 2.3f).SetEase(Ease.InCubic);
 
-        Vector3 initialTextPos = textMessage.transform.position;
         textMessage.transform.DOLocalMoveY(textMessage.transform.localPosition.y + 220.0f, 2.3f).OnComplete(() =>
         {
             Destroy(textMessage);
@@ -1106,8 +1105,6 @@ public class GameManager : MonoBehaviour
 
 	public void ReturnToMenu()
 	{
-		Transform parent = carsReturnButton.transform.parent;
-
         mainMenuPanel.gameObject.SetActive(true);
         shopPanel.transform.DOMove(shopOutsidePos.position, 0.6f).SetEase(Ease.InOutQuad).OnComplete(() =>
         {
@@ -1124,8 +1121,6 @@ public class GameManager : MonoBehaviour
 
     public void ChangeCar()
     {
-		Transform parent = carsButton.transform.parent;
-
         UpdateShopList();
 
         shopPanel.transform.position = shopOutsidePos.position;
@@ -1282,8 +1277,6 @@ public class GameManager : MonoBehaviour
 		// Rounding can give 60 seconds: 59.6 s rounds to 60 and is shown as 01:00 rather than
 		// 00:60.
 		int seconds = Mathf.RoundToInt(timeInGame % 60);
-
-		string stringSeconds = seconds.ToString();
 
 		if (seconds == 60)
 		{
